@@ -38,9 +38,10 @@ namespace AppServerBridge
         }
 
         /// <summary>
-        /// A transport failure or timeout triggers one reconnect and a single retry; the retry is
-        /// not guarded, so a second failure escapes as a plain .NET exception. A null result
-        /// becomes DBNull.Value because COM callers expect a variant, not a null reference.
+        /// A transport failure triggers one reconnect and a single retry; the retry is not guarded,
+        /// so a second failure escapes as a plain .NET exception. A timeout reconnects and is
+        /// reported without a retry. A null result becomes DBNull.Value because COM callers expect
+        /// a variant, not a null reference.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -70,12 +71,9 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex3)
             {
+                // The server may already have applied the delta, so it is not sent again.
                 InicializaServer();
-                l_Respuesta = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (l_Respuesta == null)
-                    return DBNull.Value;
-                else
-                    return l_Respuesta;
+                throw new System.Runtime.InteropServices.COMException(ex3.GetType().FullName + Message);
             }
             catch (Exception ex1)
             {
@@ -495,8 +493,8 @@ namespace AppServerBridge
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, a timeout or connection failure leads to one reconnect and a
-        /// single unguarded retry.
+        /// Like AS_ApplyUpdates, a connection failure leads to one reconnect and a single unguarded
+        /// retry, and a timeout to a reconnect and a COMException.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -530,13 +528,9 @@ namespace AppServerBridge
             }
             catch (TimeoutException ex3)
             {
+                // The server may already have run the statement, so it is not sent again.
                 InicializaServer();
-                pDataIN_ = (object[])pDataIN;
-
-                l_res = com.EjecutarSQL(pDataIN_, out pDataOUT_, out pStError);
-                pDataOUT = pDataOUT_;
-
-                return l_res;
+                throw new System.Runtime.InteropServices.COMException(ex3.GetType().FullName + "  " + Message);
             }
             catch (Exception ex1)
             {
@@ -568,6 +562,8 @@ namespace AppServerBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             // The contract requires a session, so each new channel starts a new server session
             // with no login; InicializaServer logs in again for that reason.
             var clientFactory = new ServiceWrapper<IServerWcfContract>(valueA, valueB);

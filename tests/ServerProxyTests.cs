@@ -146,15 +146,20 @@ namespace AppServerBridge.Tests
             Apply(proxy, "Retry", "1;Ana");
 
             RestartServer();
-            Assert.Same(DBNull.Value, Apply(proxy, "Retry", "2;Luis"));
-
-            RestartServer();
             object param = "", ownerData;
-            Assert.Equal("1;Ana\n2;Luis", GetRecords(proxy, "Retry", -1, ref param, out ownerData));
+            Assert.Equal("1;Ana", GetRecords(proxy, "Retry", -1, ref param, out ownerData));
+
+            // A write that times out is reported and not sent again; the proxy has reconnected.
+            RestartServer();
+            var ex = Assert.Throws<COMException>(() => Apply(proxy, "Retry", "2;Luis"));
+            Assert.Contains(Inactivity, ex.Message);
+            Assert.Same(DBNull.Value, Apply(proxy, "Retry", "3;Marta"));
 
             RestartServer();
             object dataOut;
             string error;
+            ex = Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.Contains(Inactivity, ex.Message);
             Assert.Equal(0, proxy.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
         }
 
