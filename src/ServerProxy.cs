@@ -30,8 +30,8 @@ namespace AppServerBridge
         /// The two Set_Appserver arguments, kept so a reconnect builds the channel from the same
         /// values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
 
         public ServerProxy()
         {
@@ -545,7 +545,7 @@ namespace AppServerBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             // ProgramLogin writes its error text into g_Txterror, which is then used as the COM
             // error message when the result is 1.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -558,15 +558,15 @@ namespace AppServerBridge
         /// Must be called before any other member, because com is null until then and every
         /// forwarding call would throw NullReferenceException.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
             // The contract requires a session, so each new channel starts a new server session
             // with no login; InicializaServer logs in again for that reason.
-            var clientFactory = new ServiceWrapper<IServerWcfContract>(valueA, valueB);
+            var clientFactory = new ServiceWrapper<IServerWcfContract>(server, port);
             com = clientFactory.Channel;
         }
 
