@@ -287,9 +287,8 @@ namespace AppServerBridge
             try
             {
                 g_data_in = p_data_in;
-                object[] lArrCast = (object[])p_data_in;
                 object[] lArrObj;
-                int l_res = com.ProgramLogin(lArrCast, out lArrObj, out p_txtError);
+                int l_res = com.ProgramLogin((object[])p_data_in, out lArrObj, out p_txtError);
                 p_data_out = lArrObj;
                 return l_res;
             }
@@ -413,10 +412,9 @@ namespace AppServerBridge
         {
             try
             {
-                object[] l_Array = (object[])pArrPrograma;
                 object[] l_Res;
 
-                com.BuscarPathProgramaArreglo(l_Array, pStParams, pStTipUsua, pStCodUsua, out l_Res);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out l_Res);
 
                 pDataOUT = l_Res;
             }
@@ -442,11 +440,7 @@ namespace AppServerBridge
         {
             try
             {
-                object[] l_Array = (object[])pDataIN;
-
-                int l_res = com.GenerarRMT(l_Array);
-
-                return l_res;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -470,9 +464,7 @@ namespace AppServerBridge
         {
             try
             {
-                object[] l_Array = (object[])pDataIN;
-
-                com.AsignaEmpresa(l_Array);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -498,14 +490,11 @@ namespace AppServerBridge
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] pDataIN_;
             object[] pDataOUT_;
             int l_res;
             try
             {
-                pDataIN_ = (object[])pDataIN;
-
-                l_res = com.EjecutarSQL(pDataIN_, out pDataOUT_, out pStError);
+                l_res = com.EjecutarSQL((object[])pDataIN, out pDataOUT_, out pStError);
                 pDataOUT = pDataOUT_;
 
                 return l_res;
@@ -517,11 +506,7 @@ namespace AppServerBridge
             catch (CommunicationException ex2)
             {
                 InicializaServer();
-                // The cast is repeated because the catch block cannot read pDataIN_, which is
-                // assigned inside the try.
-                pDataIN_ = (object[])pDataIN;
-
-                l_res = com.EjecutarSQL(pDataIN_, out pDataOUT_, out pStError);
+                l_res = com.EjecutarSQL((object[])pDataIN, out pDataOUT_, out pStError);
                 pDataOUT = pDataOUT_;
 
                 return l_res;
@@ -566,8 +551,7 @@ namespace AppServerBridge
                 ((IClientChannel)com).Abort();
             // The contract requires a session, so each new channel starts a new server session
             // with no login; InicializaServer logs in again for that reason.
-            var clientFactory = new ServiceWrapper<IServerWcfContract>(server, port);
-            com = clientFactory.Channel;
+            com = new ServiceWrapper<IServerWcfContract>(server, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, System.EventArgs e)
